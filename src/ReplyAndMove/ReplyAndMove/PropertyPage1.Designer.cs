@@ -525,15 +525,12 @@ namespace ReplyAndMove
 							i++;
 						}
 					}
-					if (!string.IsNullOrEmpty(sString))
+					try
 					{
-						try
-						{
-							skey.SetValue("ReplyAndMove_Folders", sString, Microsoft.Win32.RegistryValueKind.String);
-						}
-						catch
-						{
-						}
+						skey.SetValue("ReplyAndMove_Folders", sString, Microsoft.Win32.RegistryValueKind.String);
+					}
+					catch
+					{
 					}
 					sString = string.Empty;
 					i = 0;
@@ -565,15 +562,12 @@ namespace ReplyAndMove
 							i++;
 						}
 					}
-					if (!string.IsNullOrEmpty(sString))
+					try
                     {
-						try
-                        {
-							skey.SetValue("ReplyAndMove_SentItemsFolders", sString, Microsoft.Win32.RegistryValueKind.String);
-						}
-						catch
-                        {
-						}
+						skey.SetValue("ReplyAndMove_SentItemsFolders", sString, Microsoft.Win32.RegistryValueKind.String);
+					}
+					catch
+                    {
 					}
 				}
 				skey.Close();
