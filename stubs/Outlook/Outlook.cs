@@ -177,11 +177,11 @@ namespace Microsoft.Office.Interop.Outlook
     internal class MailItems : Items
     {
         private static Regex filterPattern = new Regex("^@SQL=\"(?<schema>[^\"]+)\" = '(?<value>(?:[^']|'')*)'$");
-        internal string Directory;
+        private string directory;
 
         internal MailItems(string directory)
         {
-            Directory = directory;
+            this.directory = directory;
         }
 
         public event ItemsEvents_ItemAddEventHandler ItemAdd;
@@ -194,7 +194,7 @@ namespace Microsoft.Office.Interop.Outlook
                 throw new COMException("Cannot parse condition: " + Filter);
             }
             string value = match.Groups["value"].Value.Replace("''", "'");
-            foreach (string file in System.IO.Directory.GetFiles(Directory, "*.eml").OrderBy(f => f, StringComparer.Ordinal))
+            foreach (string file in Directory.GetFiles(directory, "*.eml").OrderBy(f => f, StringComparer.Ordinal))
             {
                 Mail mail = new Mail(file);
                 if (value == (string)mail.GetProperty(match.Groups["schema"].Value))
@@ -207,10 +207,10 @@ namespace Microsoft.Office.Interop.Outlook
 
         internal string NewFileName(string name)
         {
-            string path = Path.Combine(Directory, name);
+            string path = Path.Combine(directory, name);
             for (int n = 1; File.Exists(path); n++)
             {
-                path = Path.Combine(Directory, Path.GetFileNameWithoutExtension(name) + "-" + n + Path.GetExtension(name));
+                path = Path.Combine(directory, Path.GetFileNameWithoutExtension(name) + "-" + n + Path.GetExtension(name));
             }
             return path;
         }
