@@ -54,7 +54,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         private void ApplyPages()
         {
-            foreach (PropertyPage page in pages.Where(page => page.Dirty).ToList())
+            foreach (PropertyPage page in pages.Where(page => page.Dirty))
             {
                 page.Apply();
             }

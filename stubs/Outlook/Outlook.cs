@@ -102,7 +102,7 @@ namespace Microsoft.Office.Interop.Outlook
         {
             List<string> paths = Directory.GetDirectories(mailbox)
                 .SelectMany(store => Directory.GetDirectories(store, "*", SearchOption.AllDirectories))
-                .Select(dir => "\\\\" + dir.Substring(mailbox.Length + 1).Replace('/', '\\'))
+                .Select(dir => GetFolderFromID(Hex(dir.Substring(mailbox.Length + 1))).FolderPath)
                 .OrderBy(path => path, StringComparer.Ordinal).ToList();
             using (Form dialog = new Form())
             {
@@ -224,11 +224,12 @@ namespace Microsoft.Office.Interop.Outlook
             {
                 return;
             }
+            Mail mail = new Mail(path);
             foreach (ItemsEvents_ItemAddEventHandler handler in ItemAdd.GetInvocationList())
             {
                 try
                 {
-                    handler(new Mail(path));
+                    handler(mail);
                 }
                 catch (Exception ex)
                 {
