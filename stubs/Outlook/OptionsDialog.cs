@@ -41,6 +41,7 @@ namespace Microsoft.Office.Interop.Outlook
         {
             PageSite site = new PageSite(this);
             site.Text = Title;
+            ((Control)Page).Dock = DockStyle.Fill;
             site.Controls.Add((Control)Page);
             tabs.TabPages.Add(site);
             pages.Add((PropertyPage)Page);
