@@ -73,7 +73,7 @@ namespace ReplyAndMove
                                         fromFlder = null;
                                         try
                                         {
-                                            fromFlder = outlNs.GetFolderFromID(AddinModule.CurrentInstance.listHandledFoldersEntryIDs[i - 1]);
+                                            fromFlder = outlNs.GetFolderFromID(AddinModule.CurrentInstance.listHandledFoldersEntryIDs[i - 1], AddinModule.CurrentInstance.listHandledFoldersStoreIDs[i - 1]);
                                         }
                                         catch { }
                                         if (fromFlder != null)
@@ -98,7 +98,7 @@ namespace ReplyAndMove
                                                 toFlder = null;
                                                 try
                                                 {
-                                                    toFlder = outlNs.GetFolderFromID(AddinModule.CurrentInstance.listHandledFoldersEntryIDs[i]);
+                                                    toFlder = outlNs.GetFolderFromID(AddinModule.CurrentInstance.listHandledFoldersEntryIDs[i], AddinModule.CurrentInstance.listHandledFoldersStoreIDs[i]);
                                                 }
                                                 catch { }
                                                 if (toFlder != null)
