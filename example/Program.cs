@@ -65,6 +65,7 @@ namespace ReplyAndMove.Example
                 foreach (string progId in key.GetSubKeyNames())
                 {
                     Type t = typeof(AddinModule).Assembly.GetTypes()
+                        .Where(type => type.IsClass && type.IsVisible && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)
                         .FirstOrDefault(type => string.Compare(Marshal.GenerateProgIdForType(type), progId, true) == 0);
                     using (RegistryKey addin = key.OpenSubKey(progId))
                     {
